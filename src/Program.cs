@@ -83,13 +83,14 @@ class Program
 
     static string DetermineArchitecture()
     {
+        string baseUrl = Environment.GetEnvironmentVariable("LAUNCHER_DOWNLOAD_URL") ?? "https://downloads.example/releases/latest/";
         if (RuntimeInformation.OSArchitecture == Architecture.X64)
         {
-            return "https://downloads.example/releases/latest/HTSKRlauncherX64.zip";
+            return baseUrl + "HTSKRlauncherX64.zip";
         }
         else
         {
-            return "https://downloads.example/releases/latest/HTSKRlauncherX86.zip";
+            return baseUrl + "HTSKRlauncherX86.zip";
         }
     }
 
