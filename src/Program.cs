@@ -20,25 +20,25 @@ class Program
 
         Console.WriteLine("Ban co muon cai dat (1) hay cap nhat (2)? (Nhap so 1 hoac 2):");
         string choice = Console.ReadLine();
-        if (choice == "2")
-        {
-            if (Directory.Exists(extractFolder))
-            {
-                Console.ForegroundColor = ConsoleColor.Blue;
-                Console.WriteLine("Dang xoa thu muc cu: " + extractFolder + "...");
-                Directory.Delete(extractFolder, true);
-                Console.ForegroundColor = ConsoleColor.Green;
-                Console.WriteLine("Thu muc cu da duoc xoa thanh cong.");
-            }
-            else
-            {
-                Console.ForegroundColor = ConsoleColor.Red;
-                Console.WriteLine("Thu muc cu khong ton tai.");
-            }
-        }
-
         try
         {
+            if (choice == "2")
+            {
+                if (Directory.Exists(extractFolder))
+                {
+                    Console.ForegroundColor = ConsoleColor.Blue;
+                    Console.WriteLine("Dang xoa thu muc cu: " + extractFolder + "...");
+                    Directory.Delete(extractFolder, true);
+                    Console.ForegroundColor = ConsoleColor.Green;
+                    Console.WriteLine("Thu muc cu da duoc xoa thanh cong.");
+                }
+                else
+                {
+                    Console.ForegroundColor = ConsoleColor.Red;
+                    Console.WriteLine("Thu muc cu khong ton tai.");
+                }
+            }
+
             Console.ForegroundColor = ConsoleColor.Blue;
             Console.WriteLine("Dang tai xuong file tu may chu...");
             await DownloadFileAsync(fileUrl, zipFileName);
@@ -100,7 +100,7 @@ class Program
         {
             HttpResponseMessage response = await client.GetAsync(url);
             response.EnsureSuccessStatusCode();
-            using (FileStream fs = new FileStream(localFilePath, FileMode.CreateNew))
+            using (FileStream fs = new FileStream(localFilePath, FileMode.Create))
             {
                 await response.Content.CopyToAsync(fs);
             }
@@ -109,7 +109,7 @@ class Program
 
     static void ExtractZip(string zipFilePath, string extractTo)
     {
-        ZipFile.ExtractToDirectory(zipFilePath, extractTo);
+        ZipFile.ExtractToDirectory(zipFilePath, extractTo, true);
     }
 
     static void DisplayBanner()
