@@ -11,7 +11,7 @@ class Program
 {
     static async Task Main(string[] args)
     {
-        string fileUrl = DetermineArchitecture();
+        string fileUrl = DetermineFileUrl();
         string zipFileName = "LauncherPackage.zip";
         string extractFolder = "HTSKRlauncher";
 
@@ -81,7 +81,7 @@ class Program
         }
     }
 
-    static string DetermineArchitecture()
+    static string DetermineFileUrl()
     {
         string baseUrl = Environment.GetEnvironmentVariable("LAUNCHER_DOWNLOAD_URL") ?? "https://downloads.example/releases/latest/";
         if (RuntimeInformation.OSArchitecture == Architecture.X64)
